@@ -131,8 +131,8 @@ namespace SLEET.DsNoiseTool
 
                 for (int i = 0; i < complex.Length; i++)
                 {
-                    complex[i].Real = sh[i];
-                    complex[i].Imag = sh[i + 1];
+                    complex[i].Real = sh[2 * i];
+                    complex[i].Imag = sh[2 * i + 1];
                 }
                 return true;
             }
