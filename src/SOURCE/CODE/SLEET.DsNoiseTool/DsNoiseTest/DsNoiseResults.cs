@@ -45,6 +45,12 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
         {
             _logfileName = logfileName;
             _datafileName = datafileName;
+            //A data file given is a saved raw-data csv to analyse again.
+            if (!string.IsNullOrEmpty(_datafileName))
+            {
+                ReadCsvDataFile();
+                GetNumberOfIterations();
+            }
             //This function locates the max noise values by channel and cluster
             MaxNoisePerChannel();
             MaxNoisePerClusterAndDistance();
@@ -206,7 +212,7 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
         private void GetNumberOfIterations()
         {
             int length = DsNosieData.Length - 1;
-            NumberOfIterations = (int)DsNosieData[length].Iteration;
+            NumberOfIterations = (int)DsNosieData[length].Iteration + 1; //Iterations are 0-based
         }
 
         private void DumpToFileMaxNoisePerAntenna()
