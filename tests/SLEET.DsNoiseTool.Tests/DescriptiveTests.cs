@@ -1,3 +1,4 @@
+using System.Linq;
 using SLEET.DsNoiseTool.DsNoiseTest;
 using Xunit;
 
@@ -20,6 +21,32 @@ namespace SLEET.DsNoiseTool.Tests
             Assert.Equal(8, result.Percentile(90), 9);
             Assert.Equal(2.8, result.Percentile(10), 9);
             Assert.Equal(10, result.Percentile(100), 9);
+        }
+
+        [Fact]
+        public void Analyze_OneValueIsItsOwnQuartilesAndNoValuesGiveNaN()
+        {
+            var one = new Descriptive(new double[] { 7 });
+            one.Analyze();
+            Assert.Equal(7, one.Result.Median);
+            Assert.Equal(7, one.Result.FirstQuartile);
+            Assert.Equal(7, one.Result.Percentile(100));
+
+            var none = new Descriptive(new double[0]);
+            none.Analyze();
+            Assert.True(double.IsNaN(none.Result.Median));
+        }
+
+        [Fact]
+        public void Analyze_GeometricMeanOfManySmallOrLargeValues()
+        {
+            var small = new Descriptive(Enumerable.Repeat(1e-5, 100).ToArray());
+            small.Analyze();
+            Assert.Equal(1e-5, small.Result.GeometricMean, 12);
+
+            var large = new Descriptive(Enumerable.Repeat(-1e5, 100).ToArray());
+            large.Analyze();
+            Assert.Equal(1e5, large.Result.GeometricMean, 6);
         }
     }
 }

@@ -41,6 +41,7 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
             double[] squared_data = new double[data.Length];
 
             double productAll = 1;
+            double sumLogAll = 0;
             double sumReciprocal = 0;
 
             // Calculation of min, max, total count, sum, sum of squares
@@ -67,14 +68,16 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
                 Result.Sum += data[i];
                 squared_data[i] = Math.Pow(data[i], 2);
                 sum_squared += squared_data[i];
-                productAll *= data[i];
+                // Signs only: the magnitudes go into a sum of logs, which doesn't underflow or overflow
+                productAll *= data[i] < 0 ? -1 : 1;
+                sumLogAll += Math.Log(Math.Abs(data[i]));
                 sumReciprocal += 1 / data[i];
             }
             Result.Count = (uint)data.Length;
             double nr = Result.Count;
 
             Result.Mean = Result.Sum / nr;
-            Result.GeometricMean = Math.Pow(productAll, 1 / nr);
+            Result.GeometricMean = Math.Pow(productAll, 1 / nr) * Math.Exp(sumLogAll / nr);
             Result.HarmonicMean = 1 / (sumReciprocal / nr);
             Result.Range = Result.Max - Result.Min;
 
@@ -138,6 +141,8 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
         internal static double percentile(double[] sortedData, double p)
         {
             // algorithm credit = 'http://cnx.org/content/m10805/latest/'
+            if (sortedData.Length < 2)
+                return sortedData.Length == 1 ? sortedData[0] : double.NaN;
             if (p >= 100.0d)
                 return sortedData[sortedData.Length - 1];
 
