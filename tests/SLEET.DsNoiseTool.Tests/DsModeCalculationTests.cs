@@ -48,7 +48,7 @@ namespace SLEET.DsNoiseTool.Tests
             };
             if (dataFile == "")
             {
-                calculation.DsNosieData = Data();
+                calculation.DsNoiseData = Data();
                 calculation.NumberOfDevices = 1;
                 calculation.NumberOfIterations = 2;
             }

@@ -170,7 +170,7 @@ namespace SLEET.DsNoiseTool
 
             short[] responseArray = new short[iArraySize * 2];
 
-            SLEET.DsNoiseTool.DsNoiseTest.DsNoiseDataStructure[] DsNoseDataArray
+            SLEET.DsNoiseTool.DsNoiseTest.DsNoiseDataStructure[] DsNoiseDataArray
                 = new SLEET.DsNoiseTool.DsNoiseTest.DsNoiseDataStructure[devices.Count * iArraySize * loopCount];
 
             data.Add(string.Format("NumberOfDevices, {0}", devices.Count));
@@ -200,7 +200,7 @@ namespace SLEET.DsNoiseTool
                         short imag = dsData[k].complex[j].Imag;
                         string padNumber = $"A{devices[k]}VIN{j}";
                         int arrayPosition = (i * devices.Count * iArraySize) + (k * iArraySize) + j;
-                        DsNoseDataArray[arrayPosition] = new SLEET.DsNoiseTool.DsNoiseTest.DsNoiseDataStructure()
+                        DsNoiseDataArray[arrayPosition] = new SLEET.DsNoiseTool.DsNoiseTest.DsNoiseDataStructure()
                         {
                             PadAntenna = padNumber,
                             Index = j,
@@ -220,7 +220,7 @@ namespace SLEET.DsNoiseTool
             {
                 DsNoiseTest.DsModeCalculation dsCalc = new DsNoiseTest.DsModeCalculation()
                 {
-                    DsNosieData = DsNoseDataArray,
+                    DsNoiseData = DsNoiseDataArray,
                     DsNoiseSpecMaxPerChannel = chMax,
                     DsNoiseSpecMaxPerCluster = clMax,
                     DsNoiseSpecDiffBetweenCluster = clDiff,

@@ -31,7 +31,7 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
 
         public int NumberOfDevices { get; set; }
         public int NumberOfIterations { get; set; }
-        public DsNoiseDataStructure[] DsNosieData { get; set; }
+        public DsNoiseDataStructure[] DsNoiseData { get; set; }
         public double DsNoiseSpecMaxPerChannel { get; set; }
         public double DsNoiseSpecMaxPerCluster { get; set; }
         public double DsNoiseSpecDiffBetweenCluster { get; set; }
@@ -66,23 +66,23 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
         //the max per antenna.
         private void MaxNoisePerChannel()
         {
-            double[] tempArray = new double[DsNosieData.Length];
+            double[] tempArray = new double[DsNoiseData.Length];
             double[] tempMaxArray = new double[NUMBER_OF_ANTENNAS_PER_DEVICE * NumberOfDevices];
-            int iterations = NUMBER_OF_ANTENNAS_PER_DEVICE * NumberOfDevices;
+            int antennasPerIteration = NUMBER_OF_ANTENNAS_PER_DEVICE * NumberOfDevices;
 
             //Pull out of array of structures to perform calculation.
-            for (int i = 0; i < DsNosieData.Length; i++)
+            for (int i = 0; i < DsNoiseData.Length; i++)
             {
-                tempArray[i] = DsNosieData[i].Magnitude;
+                tempArray[i] = DsNoiseData[i].Magnitude;
             }
 
             for (int j = 0; j < NumberOfIterations; j++)
             {
                 for (int k = 0; k < (NUMBER_OF_ANTENNAS_PER_DEVICE * NumberOfDevices); k++)
                 {
-                    if (tempArray[k + j * iterations] > tempMaxArray[k])
+                    if (tempArray[k + j * antennasPerIteration] > tempMaxArray[k])
                     {
-                        tempMaxArray[k] = tempArray[k + j * iterations];
+                        tempMaxArray[k] = tempArray[k + j * antennasPerIteration];
                     }
                 }
             }
@@ -93,9 +93,9 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
         //iteration/
         private void MaxNoisePerClusterAndDistance()
         {
-            double[] tempArrayReal = new double[DsNosieData.Length];
+            double[] tempArrayReal = new double[DsNoiseData.Length];
 
-            double[] tempArrayImage = new double[DsNosieData.Length];
+            double[] tempArrayImage = new double[DsNoiseData.Length];
 
             double[] meanReal = new double[NUMBER_OF_CLUSTERS_PER_DEVICE * NumberOfDevices];
             double[] meanImage = new double[NUMBER_OF_CLUSTERS_PER_DEVICE * NumberOfDevices];
@@ -110,10 +110,10 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
             double[] distBetweenCluster = new double[(totalNumberOfClusters * (totalNumberOfClusters - 1)) / 2];
             
             //Pull out of array of structures to perform calculation.
-            for (int i = 0; i < DsNosieData.Length; i++)
+            for (int i = 0; i < DsNoiseData.Length; i++)
             {
-                tempArrayReal[i] = DsNosieData[i].Real;
-                tempArrayImage[i] = DsNosieData[i].Image;
+                tempArrayReal[i] = DsNoiseData[i].Real;
+                tempArrayImage[i] = DsNoiseData[i].Image;
             }
 
             for (int iterationIndex = 0; iterationIndex < NumberOfIterations; iterationIndex++)
@@ -206,13 +206,13 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
                     dsData[i - 2].DeviceNumber = Convert.ToInt32(parts[5]);
                 }
             }
-            DsNosieData = dsData;
+            DsNoiseData = dsData;
         }
 
         private void GetNumberOfIterations()
         {
-            int length = DsNosieData.Length - 1;
-            NumberOfIterations = (int)DsNosieData[length].Iteration + 1; //Iterations are 0-based
+            int length = DsNoiseData.Length - 1;
+            NumberOfIterations = (int)DsNoiseData[length].Iteration + 1; //Iterations are 0-based
         }
 
         private void DumpToFileMaxNoisePerAntenna()
@@ -220,11 +220,11 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
             
             StreamWriter file = new StreamWriter(_logfileName);
             StringBuilder testResults = new StringBuilder();
-            StringBuilder labellist = new StringBuilder();
             StringBuilder valueList = new StringBuilder();
+            StringBuilder labelList = new StringBuilder();
             StringBuilder specValue = new StringBuilder();
 
-            labellist.Append("MaxNoisePerChannel,");
+            valueList.Append("MaxNoisePerChannel,");
             specValue.Append("SpecMaxNoise,");
             testResults.Append("TestResults,");
 
@@ -232,8 +232,8 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
             {
                 for (int j = 0; j < NUMBER_OF_ANTENNAS_PER_DEVICE; j++)
                 {
-                    valueList.Append(",A" + i.ToString() + "P" + j.ToString());
-                    labellist.Append(_maxValuesPerChannel[j + i * NUMBER_OF_ANTENNAS_PER_DEVICE].ToString() + ",");
+                    labelList.Append(",A" + i.ToString() + "P" + j.ToString());
+                    valueList.Append(_maxValuesPerChannel[j + i * NUMBER_OF_ANTENNAS_PER_DEVICE].ToString() + ",");
                     specValue.Append(this.DsNoiseSpecMaxPerChannel.ToString() + ",");
                 }
             }
@@ -251,10 +251,10 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
 
             try
             {
+                file.WriteLine(labelList.ToString());
+                System.Console.WriteLine(labelList.ToString());
                 file.WriteLine(valueList.ToString());
                 System.Console.WriteLine(valueList.ToString());
-                file.WriteLine(labellist.ToString());
-                System.Console.WriteLine(labellist.ToString());
                 file.WriteLine(specValue.ToString());
                 System.Console.WriteLine(specValue.ToString());
                 file.WriteLine(testResults.ToString());
@@ -274,13 +274,13 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
         {
             StreamWriter file = File.AppendText(_logfileName);
             StringBuilder testResults = new StringBuilder();
-            StringBuilder labellist = new StringBuilder();
             StringBuilder valueList = new StringBuilder();
+            StringBuilder labelList = new StringBuilder();
             StringBuilder specValue = new StringBuilder();
 
             int lastElement = this.NumberOfDevices * NUMBER_OF_CLUSTERS_PER_DEVICE;
 
-            labellist.Append("DistanceBetweenCluster,");
+            valueList.Append("DistanceBetweenCluster,");
             specValue.Append("SpecDistanceBetweenCluster,");
             testResults.Append("TestResults,");
 
@@ -294,13 +294,13 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
                     int deviceIndex2 = (j + 1) % 6;
                     int deviceNum2 = (j + 1) / 6;
 
-                    valueList.Append(",A" + deviceNum1.ToString() + "C" + deviceIndex1.ToString() + "_A" + deviceNum2.ToString() + "C" + deviceIndex2.ToString());
+                    labelList.Append(",A" + deviceNum1.ToString() + "C" + deviceIndex1.ToString() + "_A" + deviceNum2.ToString() + "C" + deviceIndex2.ToString());
                 }
             }
 
             for (int i = 0; i < _maxDistanceBetweenClusters.Length; i++)
             {
-                labellist.Append(_maxDistanceBetweenClusters[i].ToString() + ",");
+                valueList.Append(_maxDistanceBetweenClusters[i].ToString() + ",");
                 specValue.Append(DsNoiseSpecDiffBetweenCluster.ToString() + ",");
             }
 
@@ -318,10 +318,10 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
 
             try
             {
+                file.WriteLine(labelList.ToString());
+                System.Console.WriteLine(labelList.ToString());
                 file.WriteLine(valueList.ToString());
                 System.Console.WriteLine(valueList.ToString());
-                file.WriteLine(labellist.ToString());
-                System.Console.WriteLine(labellist.ToString());
                 file.WriteLine(specValue.ToString());
                 System.Console.WriteLine(specValue.ToString());
                 file.WriteLine(testResults.ToString());
@@ -342,11 +342,11 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
         {
             StreamWriter file = System.IO.File.AppendText(_logfileName);
             StringBuilder testResults = new StringBuilder();
-            StringBuilder labellist = new StringBuilder();
             StringBuilder valueList = new StringBuilder();
+            StringBuilder labelList = new StringBuilder();
             StringBuilder specValue = new StringBuilder();
 
-            labellist.Append("MaxNoisePerCluster,");
+            valueList.Append("MaxNoisePerCluster,");
             specValue.Append("SpecMaxNoisePerCluster,");
             testResults.Append("TestResults,");
 
@@ -354,8 +354,8 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
             {
                 for (int j = 0; j < NUMBER_OF_CLUSTERS_PER_DEVICE; j++)
                 {
-                    valueList.Append(",A" + i.ToString() + "C" + j.ToString());
-                    labellist.Append(_maxValuesPerCluster[j + i * NUMBER_OF_CLUSTERS_PER_DEVICE].ToString() + ",");
+                    labelList.Append(",A" + i.ToString() + "C" + j.ToString());
+                    valueList.Append(_maxValuesPerCluster[j + i * NUMBER_OF_CLUSTERS_PER_DEVICE].ToString() + ",");
                     specValue.Append(this.DsNoiseSpecMaxPerCluster.ToString() + ",");
                 }
             }
@@ -373,10 +373,10 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
 
             try
             {
+                file.WriteLine(labelList.ToString());
+                System.Console.WriteLine(labelList.ToString());
                 file.WriteLine(valueList.ToString());
                 System.Console.WriteLine(valueList.ToString());
-                file.WriteLine(labellist.ToString());
-                System.Console.WriteLine(labellist.ToString());
                 file.WriteLine(specValue.ToString());
                 System.Console.WriteLine(specValue.ToString());
                 file.WriteLine(testResults.ToString());
