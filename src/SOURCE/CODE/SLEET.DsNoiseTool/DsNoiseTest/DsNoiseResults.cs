@@ -288,13 +288,13 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
             {
                 for (int j = i; j < (lastElement - 1); j++)
                 {
-                    int deviceIndex1 = i % 6;
-                    int deviceNum1 = i / 6;
+                    int clusterIndex1 = i % NUMBER_OF_CLUSTERS_PER_DEVICE;
+                    int deviceNum1 = i / NUMBER_OF_CLUSTERS_PER_DEVICE;
 
-                    int deviceIndex2 = (j + 1) % 6;
-                    int deviceNum2 = (j + 1) / 6;
+                    int clusterIndex2 = (j + 1) % NUMBER_OF_CLUSTERS_PER_DEVICE;
+                    int deviceNum2 = (j + 1) / NUMBER_OF_CLUSTERS_PER_DEVICE;
 
-                    labelList.Append(",A" + deviceNum1.ToString() + "C" + deviceIndex1.ToString() + "_A" + deviceNum2.ToString() + "C" + deviceIndex2.ToString());
+                    labelList.Append(",A" + deviceNum1.ToString() + "C" + clusterIndex1.ToString() + "_A" + deviceNum2.ToString() + "C" + clusterIndex2.ToString());
                 }
             }
 
@@ -410,7 +410,7 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
             {
                 p = p + Spath[k] + "\\";
             }
-            p = p + @"INI Files\Project.ini";
+            p = p + @"INI Files\" + FILE_NAME;
 
             try
             {
