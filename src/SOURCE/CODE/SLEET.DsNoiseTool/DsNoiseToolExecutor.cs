@@ -206,11 +206,11 @@ namespace SLEET.DsNoiseTool
                             Index = j,
                             Real = real,
                             Image = imag,
-                            Magnitude = Math.Sqrt(Math.Pow(Convert.ToDouble(real), 2) + Math.Pow(Convert.ToDouble(imag), 2)),
+                            Magnitude = Math.Sqrt(Math.Pow(real, 2) + Math.Pow(imag, 2)),
                             Iteration = i,
                             DeviceNumber = k
                         };
-                        string dataString = string.Format("{0},{1},{2},{3},{4},{5}", padNumber.ToString(), j, real, imag, i, devices[k]);
+                        string dataString = string.Format("{0},{1},{2},{3},{4},{5}", padNumber, j, real, imag, i, devices[k]);
                         data.Add(dataString);
                     }
                 }

@@ -146,10 +146,10 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
             if (p >= 100.0d)
                 return sortedData[sortedData.Length - 1];
 
-            double position = (double)(sortedData.Length + 1) * p / 100.0;
+            double position = (sortedData.Length + 1) * p / 100.0;
             double leftNumber = 0.0d, rightNumber = 0.0d;
 
-            double n = ((double)p / 100.0d) * ((double)sortedData.Length - 1) + 1;
+            double n = (p / 100.0d) * (sortedData.Length - 1) + 1;
 
             if (position >= 1)
             {

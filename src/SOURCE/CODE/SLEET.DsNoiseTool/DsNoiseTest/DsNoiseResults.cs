@@ -102,7 +102,6 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
             double[] maxCluster = new double[NUMBER_OF_CLUSTERS_PER_DEVICE * NumberOfDevices];
 
             int totalNumberOfClusters = NUMBER_OF_CLUSTERS_PER_DEVICE * NumberOfDevices;
-            int offset = CLUSTER_SIZE;
             int antennasPerIteration = NUMBER_OF_ANTENNAS_PER_DEVICE * NumberOfDevices;
 
             // An array that holds each cluster's difference in distance.  
@@ -124,8 +123,8 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
                 while (channelStart < NUMBER_OF_ANTENNAS_PER_DEVICE * NumberOfDevices)
                 {
                     //Split the iteration into their own clusters to calc avg_i avg_q
-                    double[] valuesReal = tempArrayReal.Skip(channelStart + (iterationIndex * antennasPerIteration)).Take(offset).ToArray();
-                    double[] valuesImage = tempArrayImage.Skip(channelStart + (iterationIndex * antennasPerIteration)).Take(offset).ToArray();
+                    double[] valuesReal = tempArrayReal.Skip(channelStart + (iterationIndex * antennasPerIteration)).Take(CLUSTER_SIZE).ToArray();
+                    double[] valuesImage = tempArrayImage.Skip(channelStart + (iterationIndex * antennasPerIteration)).Take(CLUSTER_SIZE).ToArray();
 
                     // Use the existing Descriptive class in order to calculate the means for each i/q
                     Descriptive descriptiveStatReal = new Descriptive(valuesReal);
@@ -149,7 +148,7 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
                         maxCluster[cluster] = maxValue;
                     }
                     cluster++;
-                    channelStart += offset;
+                    channelStart += CLUSTER_SIZE;
 
                 }
                 // Dist is an index
@@ -212,7 +211,7 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
         private void GetNumberOfIterations()
         {
             int length = DsNoiseData.Length - 1;
-            NumberOfIterations = (int)DsNoiseData[length].Iteration + 1; //Iterations are 0-based
+            NumberOfIterations = DsNoiseData[length].Iteration + 1; //Iterations are 0-based
         }
 
         private void DumpToFileMaxNoisePerAntenna()
@@ -395,9 +394,7 @@ namespace SLEET.DsNoiseTool.DsNoiseTest
 
         private void checkLimit(StringBuilder stringToCheck)
         {
-            bool value = true;
-            value = (stringToCheck.ToString().Split(new char[] { ',' }).Contains("F") == true) ? false : true;
-            _testResult = value;
+            _testResult = !stringToCheck.ToString().Split(new char[] { ',' }).Contains("F");
         }
                 
         //Read the Test Limits from project ini file
